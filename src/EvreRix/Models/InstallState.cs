@@ -1,0 +1,4 @@
+namespace EvreRix.Models
+{
+    public enum InstallState { Ready, Uninstall, Install }
+}
