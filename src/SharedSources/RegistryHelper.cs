@@ -70,7 +70,7 @@ namespace SharedSources
         /// </summary>
         public static string GetCommandLine(string installFolder, InstallerTechnologies.InstallerTechnology InstallerTechmology, string DUID, bool IsSystemComponent = false, string LogFn = null)
         {
-            if (InstallerTechmology == InstallerTechnologies.InstallerTechnology.InnoSetup)
+            if (InstallerTechmology == InstallerTechnologies.InstallerTechnology.NSIS)
             {
                 // /lang is the system default LCID in decimal, e.g. 1033. /D= comes last and is
                 // not quoted.
