@@ -1,9 +1,8 @@
 using Localizer;
-using Microsoft.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SharedSources;
-using SharedSources.Builds;
+using static SharedSources.Builds;
 using EvreRix.Helpers;
 using EvreRix.Helpers.Modules;
 using EvreRix.Helpers.Web;
@@ -11,8 +10,7 @@ using EvreRix.Models;
 using EvreRix.Models.DornezoServerApi;
 using EvreRix.Models.Slider;
 using EvreRix.Models.TaskBar;
-using EvreRix.Pages.Dialogs;
-using EvreRix.Pages.Install;
+using static EvreRix.Pages.Install;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -304,7 +302,7 @@ namespace EvreRix
                         string slideMoreBtnLink = InstallerManifestHelper.LoadParamFromManifest(slideSection, InstallerManifestHelper.SlideLinkKey, "");
                         // Only a .svg extension, in any case, selects SVG. Any other extension is
                         // loaded as a bitmap.
-                        Slide.ImageFormat imgFormat = Path.GetExtension(Path.GetFileName(slideImageUri.LocalPath)).ToLower().Equals(".svg") ? Slide.ImageFormat.SVG : Slide.ImageFormat.BITMAP;
+                        Slide.ImageFormat imgFormat = Path.GetExtension(Path.GetFileName(slideImageUri.LocalPath)).ToLower().Equals(".svg") ? Slide.ImageFormat.svg : Slide.ImageFormat.png;
 
                         // A slide is added only when header, description and link are all
                         // non-empty. The image name is not checked.

@@ -24,9 +24,9 @@ namespace EvreRix.Models
             // install.
             try
             {
-                // The report is sent only with a connection and only when App.InsideElvoVikOffice
+                // The report is sent only with a connection and only when App.InsideDornezoTechOffice
                 // is false.
-                if (App.HaveInternetConnection && !App.InsideElvoVikOffice)
+                if (App.HaveInternetConnection && !App.InsideDornezoTechOffice)
                 {
                     // A short 5-second timeout keeps a slow server from holding up the setup.
                     var httpWebClient = new CustomWebClient

@@ -1011,7 +1011,7 @@ namespace EvreRix.Pages
             try
             {
                 if (customSlider.SlidesCount == 0) return;
-                if (customSlider.GetCurrentSlide().SlideFormat == Slide.Format.Png)
+                if (customSlider.GetCurrentSlide().SlideFormat == Slide.ImageFormat.png)
                 {
                     //img
                     SliderPng.Visibility = Visibility.Visible;
