@@ -45,6 +45,7 @@ namespace EvreRix.Pages
                 installFolderLabel.Text = App.CreationModeEnabled ? Localizer.Properties.Strings.TbOfflineVersionBuildFolder : Localizer.Properties.Strings.TbInstallfolder;
                 requiredSize.Text = FilesDirectoryHelper.GetSizeString(App.RequiredSize);
                 installFolder.Text = PublicConstants.InstallationFolder;
+                modulesList.ItemsSource = GetCountedModules();
 
                 TbInstallRC.Text = Localizer.Properties.Strings.TbInstallRC;
                 LabelCreateShortcut.Text = Localizer.Properties.Strings.LabelCreateShortcut;
@@ -206,27 +207,36 @@ namespace EvreRix.Pages
         }
 
 
+        /// <summary>
+        /// The modules that the required size counts and the modules list shows.
+        /// </summary>
+        private List<RemoteModule> GetCountedModules()
+        {
+            List<RemoteModule> tModulesList = new List<RemoteModule>();
+            // RC modules take priority over the offline and remote lists.
+            if (MainWindow.InstallPage.InstallRCModules)
+            {
+                tModulesList = App.RCModules;
+            }
+            else
+            {
+                if (App.OfflineInstall)
+                {
+                    tModulesList = App.OfflineModules;
+                }
+                else
+                {
+                    tModulesList = App.RemoteModules;
+                }
+            }
+            return tModulesList;
+        }
+
         public void RecalculateRequiredSize()
         {
             try
             {
-                List<RemoteModule> tModulesList = new List<RemoteModule>();
-                // RC modules take priority over the offline and remote lists.
-                if (MainWindow.InstallPage.InstallRCModules)
-                {
-                    tModulesList = App.RCModules;
-                }
-                else
-                {
-                    if (App.OfflineInstall)
-                    {
-                        tModulesList = App.OfflineModules;
-                    }
-                    else
-                    {
-                        tModulesList = App.RemoteModules;
-                    }
-                }
+                List<RemoteModule> tModulesList = GetCountedModules();
 
                 if (App.CreationModeEnabled)
                 {
@@ -317,6 +327,7 @@ namespace EvreRix.Pages
             // Switching back to Release changes the build type used elsewhere; the folder text is
             // not reloaded here as it is in the Checked handler.
             PublicConstants.Build = Builds.Types.Release;
+            modulesList.ItemsSource = GetCountedModules();
 
             RecalculateRequiredSizeUI();
         }
@@ -327,7 +338,13 @@ namespace EvreRix.Pages
             PublicConstants.Build = Builds.Types.Release_Cadidat;
             // Reloads the box from the shared folder value after the build type changes.
             installFolder.Text = PublicConstants.InstallationFolder;
+            modulesList.ItemsSource = GetCountedModules();
 
+            RecalculateRequiredSizeUI();
+        }
+
+        private void Module_Click(object sender, RoutedEventArgs e)
+        {
             RecalculateRequiredSizeUI();
         }
 
