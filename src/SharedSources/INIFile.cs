@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using IniParser;
 
 namespace SharedSources
 {
@@ -20,29 +22,24 @@ namespace SharedSources
                 {
                     return;
                 }
-                Dictionary<string, string> section = null;
-                foreach (var rawLine in File.ReadAllLines(fileName))
+                var parser = new FileIniDataParser();
+                parser.Parser.Configuration.AllowDuplicateKeys = true;
+                parser.Parser.Configuration.AllowDuplicateSections = true;
+                parser.Parser.Configuration.SkipInvalidLines = true;
+                foreach (var section in parser.ReadFile(fileName, Encoding.UTF8).Sections)
                 {
-                    string line = rawLine.Trim();
-                    if (line.StartsWith("[") && line.EndsWith("]"))
+                    Dictionary<string, string> keys;
+                    if (!_sections.TryGetValue(section.SectionName, out keys))
                     {
-                        string sectionName = line.Substring(1, line.Length - 2).Trim();
-                        if (!_sections.TryGetValue(sectionName, out section))
+                        keys = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                        _sections.Add(section.SectionName, keys);
+                    }
+                    foreach (var key in section.Keys)
+                    {
+                        if (!keys.ContainsKey(key.KeyName))
                         {
-                            section = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                            _sections.Add(sectionName, section);
+                            keys.Add(key.KeyName, key.Value);
                         }
-                        continue;
-                    }
-                    int index = line.IndexOf('=');
-                    if (section == null || index <= 0 || line.StartsWith(";"))
-                    {
-                        continue;
-                    }
-                    string key = line.Substring(0, index).Trim();
-                    if (!section.ContainsKey(key))
-                    {
-                        section.Add(key, line.Substring(index + 1).Trim());
                     }
                 }
             }
