@@ -184,6 +184,7 @@ namespace EvreRix
 
         private void FeedbackLink_Click(object sender, RoutedEventArgs e)
         {
+            App.FeedbackWindow.LoadFeedBackText();
             App.FeedbackWindow.Show();
         }
 
