@@ -24,9 +24,8 @@ namespace EvreRix.Pages
             }
             else
             {
-                // This appends to the label's existing text; only a null sign response uses the
-                // localized preparing text.
-                preparingLabel.Text += " " + Localizer.Properties.Strings.LabelFor + " " + App.SignResponse.name;
+                // The localized preparing text, followed by the signed-in dealer's name.
+                preparingLabel.Text = Localizer.Properties.Strings.TbPrepareCAM + " " + Localizer.Properties.Strings.LabelFor + " " + App.SignResponse.name;
             }
 
             preparingLabel.Text = DistNameConverter.ConvertReservedName(preparingLabel.Text);
