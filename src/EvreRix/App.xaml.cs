@@ -119,6 +119,7 @@ namespace EvreRix
                 {
                     MessageBox.Show(Localizer.Properties.Strings.MsgUnsupportedOSBitVesrion, Localizer.Properties.Strings.MsgIncompatiblePackage, MessageBoxButton.OK, MessageBoxImage.Error);
                     Application.Current.Shutdown(0);
+                    return;
                 }
 
                 Logger.Log("Kill other installer copies", Logger.LogMessageLevel.Info);
