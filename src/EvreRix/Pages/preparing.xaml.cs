@@ -16,7 +16,7 @@ namespace EvreRix.Pages
             InitializeComponent();
         }
 
-        private void Page_Loaded(object sender, RoutedEventArgs e)
+        private async void Page_Loaded(object sender, RoutedEventArgs e)
         {
             if(App.SignResponse ==null)
             {
@@ -41,14 +41,14 @@ namespace EvreRix.Pages
 
             try
             {
-                 // The task is not awaited, so this catch only sees errors thrown before the first
-                 // await; errors inside the background work escape it.
-                 LoadRemoteModules();
+                 // Awaited, so errors inside the background work reach this catch too.
+                 await LoadRemoteModules();
 	            
             }
             catch (Exception fe)
             {
                 App.ExceptErrorDebug(fe);
+                App.MainAppWindow.ShowErrorInForm(Localizer.Properties.Strings.MsgInstallModulesNotFound);
             }
         }
 
