@@ -213,9 +213,11 @@ namespace EvreRix.Pages
                         if (offl.IsValidMD5())
                         {
                             Logger.Log("MD5 is valid ", Logger.LogMessageLevel.Info);
-                            ModulesToInstall.Add(offl);
+                            lock (ModulesToInstall) ModulesToInstall.Add(offl);
                         }
+                        else TotalModulesCountToInstall--;
                     }
+                    else if (offl.NeedInstall) TotalModulesCountToInstall--;
                 }
             }
             else
@@ -231,7 +233,7 @@ namespace EvreRix.Pages
 
                     if (CancelPressed)
                     {
-                        ModulesToInstall.Clear();
+                        lock (ModulesToInstall) ModulesToInstall.Clear();
                         break;
                     }
                     num++;
@@ -278,6 +280,7 @@ namespace EvreRix.Pages
                         if (e.Error != null)
                         {
                             errorInDownload = true;
+                            lastBytesReceived = 0;
                             Logger.Log("Error download " + curRm.Name + ". Error message: " + e.Error.Message,
                                 Logger.LogMessageLevel.Info);
                         }
@@ -355,17 +358,11 @@ namespace EvreRix.Pages
                                 urls = curRm.Urls;
                             }
                             string current_url = null;
-                            while (!fileDownloaded)
+                            var urlIndex = 0;
+                            while (!fileDownloaded && !CancelPressed)
                             {
-                                foreach (var url in urls)
-                                {
-                                    if (url != current_url)
-                                    {
-                                        current_url = url;
-                                        break;
-                                    }
-
-                                }
+                                // Each address is tried once, in order.
+                                current_url = urlIndex < urls.Count ? urls[urlIndex++] : null;
 
                                 if (current_url != null)
                                 {
@@ -456,7 +453,7 @@ namespace EvreRix.Pages
                                                         continue;
                                                     }
                                                 }
-                                                else if (link.ToLower().Contains("file not found"))
+                                                else if (link != null && link.ToLower().Contains("file not found"))
                                                 {
                                                     Logger.Log(link + " : " + curRm.Name,
                                                         Logger.LogMessageLevel.Error);
@@ -490,7 +487,7 @@ namespace EvreRix.Pages
                                                 if (curRm.IsValidMD5())
                                                 {
                                                     Logger.Log("MD5 is valid ", Logger.LogMessageLevel.Info);
-                                                    ModulesToInstall.Add(curRm);
+                                                    lock (ModulesToInstall) ModulesToInstall.Add(curRm);
                                                 }
                                                 else
                                                 {
@@ -504,9 +501,17 @@ namespace EvreRix.Pages
 
 
                                 }
+                                else
+                                {
+                                    Logger.Log("No address left. Skip install module: " + curRm.Name,
+                                        Logger.LogMessageLevel.Info);
+                                    TotalModulesCountToInstall--;
+                                    break;
+                                }
                             }
                         }
                     }
+                    wcl.Dispose();
                 }
 
                 ChangeDownloadProgress(double.MaxValue, true);
@@ -597,7 +602,13 @@ namespace EvreRix.Pages
                     {
                         InstallProcessWorking = true;
                         {
-                            var rModule = ModulesToInstall[0];
+                            RemoteModule rModule;
+                            lock (ModulesToInstall) rModule = ModulesToInstall.Count > 0 ? ModulesToInstall[0] : null;
+                            if (rModule == null)
+                            {
+                                InstallProcessWorking = false;
+                                continue;
+                            }
                             var logFile = Path.GetTempPath() + Guid.NewGuid().ToString() + ".txt";
                             var psi = new ProcessStartInfo
                             {
@@ -651,6 +662,7 @@ namespace EvreRix.Pages
                                             finished = true;
                                         }
                                 }
+                                installProcess.Dispose();
 
                                 try
                                 {
@@ -678,7 +690,12 @@ namespace EvreRix.Pages
                                 App.TaskBarInfo.ChangeInstallProgress(1.0 * CurInstalledModules * 100.0 /
                                                                       TotalModulesCountToInstall);
 
-                                ModulesToInstall.Remove(rModule);
+                                lock (ModulesToInstall) ModulesToInstall.Remove(rModule);
+
+                                // A module still downloading may yet be skipped, which lowers the
+                                // total, so the check waits for the next module or for the total.
+                                while (ModulesToInstall.Count == 0 && CurInstalledModules < TotalModulesCountToInstall && NeedInstallModules && !CancelPressed)
+                                    Thread.Sleep(100);
 
                                 if (CurInstalledModules == TotalModulesCountToInstall)
                                 {
@@ -743,6 +760,9 @@ namespace EvreRix.Pages
                             catch (Exception ex)
                             {
                                 Logger.Log("Failed install: " + ex.Message, Logger.LogMessageLevel.Info);
+                                lock (ModulesToInstall)
+                                    if (ModulesToInstall.Remove(rModule)) TotalModulesCountToInstall--;
+                                InstallProcessWorking = false;
                             }
                         }
                     }
@@ -929,6 +949,8 @@ namespace EvreRix.Pages
 
         public void StartUninstallProcess()
         {
+            // A discard sets CancelPressed before it calls this; it stays set afterwards.
+            var cancelPressedBefore = CancelPressed;
             try
             {
                 App.TaskBarInfo.ShowCompletedInstall();
@@ -959,11 +981,11 @@ namespace EvreRix.Pages
                     App.MainAppWindow.SetEnabledCancelButton(true);
                 }
 
-                CancelPressed = false;
+                CancelPressed = cancelPressedBefore;
             }
             catch (Exception e)
             {
-                CancelPressed = false;
+                CancelPressed = cancelPressedBefore;
                 App.ExceptErrorDebug(e);
             }
         }
@@ -982,6 +1004,7 @@ namespace EvreRix.Pages
 
                 if (!App.DornezoCAMInstalled || (App.DornezoCAMInstalled && NeedUninstall))
                 {
+                    NeedInstallModules = false;
                     ShowDiscardChangesGrid();
 
                     while (InstallProcessWorking)
