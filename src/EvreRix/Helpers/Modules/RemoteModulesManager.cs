@@ -116,13 +116,15 @@ namespace EvreRix.Helpers.Modules
                             {
                                 try
                                 {
-                                    var wc = new CustomWebClient();
-                                    Logger.Log("Downloading " + manifestRemoteUrl + " to " + manifestFn, Logger.LogMessageLevel.Info);
-                                    // A 5-second timeout keeps one unreachable mirror from
-                                    // stalling the whole module list. A failed download falls
-                                    // through to the next key.
-                                    wc.Timeout = new TimeSpan(0, 0, 5);
-                                    wc.DownloadFile(manifestRemoteUrl, manifestFn);
+                                    using (var wc = new CustomWebClient())
+                                    {
+                                        Logger.Log("Downloading " + manifestRemoteUrl + " to " + manifestFn, Logger.LogMessageLevel.Info);
+                                        // A 5-second timeout keeps one unreachable mirror from
+                                        // stalling the whole module list. A failed download falls
+                                        // through to the next key.
+                                        wc.Timeout = new TimeSpan(0, 0, 5);
+                                        wc.DownloadFile(manifestRemoteUrl, manifestFn);
+                                    }
                                 }
                                 catch (Exception fx)
                                 {
@@ -139,10 +141,12 @@ namespace EvreRix.Helpers.Modules
 
                                     if (redirectedLink != null && redirectedLink.Length > 0)
                                     {
-                                        var wc = new CustomWebClient();
-                                        Logger.Log("Downloading " + redirectedLink + " to " + manifestFn, Logger.LogMessageLevel.Info);
-                                        wc.Timeout = new TimeSpan(0, 0, 5);
-                                        wc.DownloadFile(redirectedLink, manifestFn);
+                                        using (var wc = new CustomWebClient())
+                                        {
+                                            Logger.Log("Downloading " + redirectedLink + " to " + manifestFn, Logger.LogMessageLevel.Info);
+                                            wc.Timeout = new TimeSpan(0, 0, 5);
+                                            wc.DownloadFile(redirectedLink, manifestFn);
+                                        }
 
                                     }
                                  }
@@ -482,6 +486,9 @@ namespace EvreRix.Helpers.Modules
                             var rcPath = path + "\\RC";
                             if (!Directory.Exists(rcPath))
                                 Directory.CreateDirectory(rcPath);
+                            // Outside creation mode the release pass deleted the main manifest; its
+                            // kept copy brings it back for the RC pass.
+                            File.Copy(OfflineInstallerTempFolder + "\\manifest.install", mainManifestFn, true);
                             App.RCModules = LoadModulesWithX64(mainManifestFn, Builds.Types.Release_Cadidat);
                         }
                     }
@@ -535,6 +542,10 @@ namespace EvreRix.Helpers.Modules
 
                 foreach (var module in modules)
                 {
+                    // "X" and "X_Mirror" describe the same module: only the first one loaded is kept.
+                    var moduleName = module.Replace("_Mirror", "").Replace("_mirror", "");
+                    if (remoteModules.Exists(m => m.Name.Replace("_Mirror", "").Replace("_mirror", "").Equals(moduleName, StringComparison.OrdinalIgnoreCase)))
+                        continue;
                     var remoteModule = module;
                     string redirectedLink = null;
 
@@ -553,10 +564,12 @@ namespace EvreRix.Helpers.Modules
                             {
                                 try
                                 {
-                                    var wc = new CustomWebClient();
-                                    Logger.Log("Downloading " + manifestRemoteUrl + " to " + offlineFn, Logger.LogMessageLevel.Info);
-                                    wc.Timeout = new TimeSpan(0, 0, 5);
-                                    wc.DownloadFile(manifestRemoteUrl, offlineFn);
+                                    using (var wc = new CustomWebClient())
+                                    {
+                                        Logger.Log("Downloading " + manifestRemoteUrl + " to " + offlineFn, Logger.LogMessageLevel.Info);
+                                        wc.Timeout = new TimeSpan(0, 0, 5);
+                                        wc.DownloadFile(manifestRemoteUrl, offlineFn);
+                                    }
                                 }
                                 catch (Exception fx)
                                 {
@@ -573,10 +586,12 @@ namespace EvreRix.Helpers.Modules
 
                                     if (redirectedLink != null && redirectedLink.Length > 0)
                                     {
-                                        var wc = new CustomWebClient();
-                                        Logger.Log("Downloading " + redirectedLink + " to " + offlineFn, Logger.LogMessageLevel.Info);
-                                        wc.Timeout = new TimeSpan(0, 0, 5);
-                                        wc.DownloadFile(redirectedLink, offlineFn);
+                                        using (var wc = new CustomWebClient())
+                                        {
+                                            Logger.Log("Downloading " + redirectedLink + " to " + offlineFn, Logger.LogMessageLevel.Info);
+                                            wc.Timeout = new TimeSpan(0, 0, 5);
+                                            wc.DownloadFile(redirectedLink, offlineFn);
+                                        }
 
                                     }
                                 }
@@ -644,7 +659,7 @@ namespace EvreRix.Helpers.Modules
         /// <summary>
         /// Returns the size reported by HTTP HEAD for the first URL that answers. downloadedSuccess
         /// stops both loops once a size is found, so mirrors are never counted twice. A missing
-        /// Content-Length reports -1 and is added as is.
+        /// Content-Length (-1) counts as no answer.
         /// </summary>
         private static long GetModuleDownloadSizeFromUrls(List<string> urls, ref bool downloadedSuccess)
         {
@@ -678,8 +693,11 @@ namespace EvreRix.Helpers.Modules
                                     req.Method = WebRequestMethods.Http.Head;
                                     using (var response = (HttpWebResponse)req.GetResponse())
                                     {
-                                        result += response.ContentLength;
-                                        downloadedSuccess = true;
+                                        if (response.ContentLength >= 0)
+                                        {
+                                            result += response.ContentLength;
+                                            downloadedSuccess = true;
+                                        }
                                         Logger.Log("Got size:" + response.ContentLength, Logger.LogMessageLevel.Info);
                                     }
                                 }
@@ -705,8 +723,11 @@ namespace EvreRix.Helpers.Modules
                                         req.Method = WebRequestMethods.Http.Head;
                                         using (var response = (HttpWebResponse)req.GetResponse())
                                         {
-                                            result += response.ContentLength;
-                                            downloadedSuccess = true;
+                                            if (response.ContentLength >= 0)
+                                            {
+                                                result += response.ContentLength;
+                                                downloadedSuccess = true;
+                                            }
                                             Logger.Log("Got size:" + response.ContentLength, Logger.LogMessageLevel.Info);
                                         }
                                     }
