@@ -40,6 +40,7 @@ namespace EvreRix.Helpers
                 if (File.Exists(tmpFile))
                 {
                     SCModifierIni = new INIFile(tmpFile);
+                    File.Delete(tmpFile);
                 }
             }
             catch (Exception e)
@@ -78,6 +79,7 @@ namespace EvreRix.Helpers
                     Logger.Log("Parameter Licence not found", Logger.LogMessageLevel.Info);
                 }
                 license = SCModifierIni[headerSectionName, "Licence"];
+                res = true;
                 foreach (var s in AllSections)
                 {
                     try
@@ -113,7 +115,6 @@ namespace EvreRix.Helpers
                         Logger.Error(e);
                     }
                 }
-                res = true;
             }
             catch (Exception e)
             {
@@ -414,7 +415,7 @@ namespace EvreRix.Helpers
                     if (sourceFile.Length > 0 && destFolder.Length > 0 && Directory.Exists(destFolder))
                     {
                         var filePath = sourceFile.Substring(sourceFile.LastIndexOf("\\") + 1);
-                        var files = Directory.GetFiles(sourceFile.Replace(filePath, ""), filePath);
+                        var files = Directory.GetFiles(sourceFile.Substring(0, sourceFile.Length - filePath.Length), filePath);
                         foreach (var file in files)
                         {
                             try
