@@ -29,15 +29,17 @@ namespace EvreRix.Models
                 if (App.HaveInternetConnection && !App.InsideDornezoTechOffice)
                 {
                     // A short 5-second timeout keeps a slow server from holding up the setup.
-                    var httpWebClient = new CustomWebClient
+                    using (var httpWebClient = new CustomWebClient
                     {
                         Timeout = TimeSpan.FromSeconds(5), 
                         Encoding = Encoding.UTF8
-                    };
-                    httpWebClient.Headers.Add("Content-Type", "application/json");
+                    })
+                    {
+                        httpWebClient.Headers.Add("Content-Type", "application/json");
 
-                    var answer = httpWebClient.UploadString(PublicConstants.Dornezo_ServerApi_URL, PrepareMessage());
-                    Logger.Log("Add event response: " + answer, Logger.LogMessageLevel.Info);
+                        var answer = httpWebClient.UploadString(PublicConstants.Dornezo_ServerApi_URL, PrepareMessage());
+                        Logger.Log("Add event response: " + answer, Logger.LogMessageLevel.Info);
+                    }
                 }
             }
             catch (Exception e)

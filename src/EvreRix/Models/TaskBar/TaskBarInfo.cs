@@ -107,7 +107,7 @@ namespace EvreRix.Models.TaskBar
                     
                     //установка обычного состояния в случае события изменения прогресса
                     if (TaskbarItemInfo.ProgressState != TaskbarItemProgressState.Normal)
-                        ChangeState(TaskbarItemProgressState.Normal);
+                        TaskbarItemInfo.ProgressState = TaskbarItemProgressState.Normal;
 
                     TaskbarItemInfo.ProgressValue = value;
                 }));
