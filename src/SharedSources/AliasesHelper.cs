@@ -49,8 +49,9 @@ namespace SharedSources
 
         /// <summary>
         /// Expands "$(ALIAS)\rest" against the alias folder. With withMask the last segment is kept
-        /// and re-appended. Otherwise wildcard patterns are removed, so "$(INSTALLDIR)\Fonts\*.*"
-        /// becomes the install folder plus "Fonts". Returns "" on error.
+        /// and re-appended. Otherwise a last segment with a wildcard is removed, so
+        /// "$(INSTALLDIR)\Fonts\*.*" or "$(INSTALLDIR)\Fonts\*.ttf" becomes the install folder plus
+        /// "Fonts". Returns "" on error.
         /// </summary>
         public string MakeFullPath(string path, bool withMask = false)
         {
@@ -68,7 +69,7 @@ namespace SharedSources
                 {
                     // An unknown alias gives an empty base, so GetFullPath resolves the rest
                     // against the current directory.
-                    fullPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(GetPathByAliasName(aliasName), path.Replace("*.*", "").Replace("*.", "").Replace("*", "").Replace("$(" + aliasName + ")\\", "").Replace("$(" + aliasName + ")", "")));
+                    fullPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(GetPathByAliasName(aliasName), (mask.Contains("*") ? path.Remove(path.Length - mask.Length) : path).Replace("$(" + aliasName + ")\\", "").Replace("$(" + aliasName + ")", "")));
                 }
             }
             catch (Exception e)

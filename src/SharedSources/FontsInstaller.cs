@@ -34,12 +34,9 @@ namespace SharedSources
 
                 string fontFileFromtempDir = System.IO.Path.GetTempPath() + fontName;
 
-                // Store font file
-                if (!File.Exists(fontFileFromtempDir))
-                {
-                    File.WriteAllBytes(fontFileFromtempDir, fontBinary);
-                    Logger.Log("Font file unpacked to: " + fontFileFromtempDir, Logger.LogMessageLevel.Info);
-                }
+                // Store font file, over any copy an earlier run left
+                File.WriteAllBytes(fontFileFromtempDir, fontBinary);
+                Logger.Log("Font file unpacked to: " + fontFileFromtempDir, Logger.LogMessageLevel.Info);
                 string fontFilePath = System.IO.Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.Fonts), fontName);
                 File.Copy(fontFileFromtempDir, fontFilePath, true);
 
@@ -50,6 +47,7 @@ namespace SharedSources
                 // This may appear as gibberish if the font metadata names the 
                 // font in a language other than the OS default
                 string actualFontName = fontsCollection.Families[0].Name;
+                fontsCollection.Dispose();
 
                 // Install font
                 AddFontResource(fontFilePath);

@@ -98,7 +98,7 @@ namespace SharedSources
                 {
                     try
                     {
-                        string subkey = @"SOFTWARE\Wow6432Node\Microsoft\Windows NT\CurrentVersion";
+                        string subkey = Is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node\Microsoft\Windows NT\CurrentVersion" : @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
                         var key = Registry.LocalMachine.OpenSubKey(subkey);
                         windowsVersion = key.GetValue("ProductName").ToString();
                         key.Close();
@@ -197,13 +197,17 @@ namespace SharedSources
 
                 return ChangedInstalFolder;
             }
-            // Assigning the default folder does not clear an earlier custom one, so the custom
-            // path stays in effect.
+            // Assigning the default folder clears an earlier custom one, so the default then
+            // follows the 32/64-bit choice.
             set
             {
                 if (!value.Equals(BasicInstallFolder))
                 {
                     ChangedInstalFolder = value;
+                }
+                else
+                {
+                    ChangedInstalFolder = "";
                 }
             }
         }

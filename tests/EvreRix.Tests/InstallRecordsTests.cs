@@ -60,6 +60,12 @@ namespace EvreRix.Tests
 
             Assert.Equal(folder + "\\Bin64\\EvreRixCAM.exe", ReadExecuteCommand());
             Assert.Equal(RegistryHelper.GetCAMExeFileName(), ReadExecuteCommand());
+
+            // Choosing the default folder again after a custom one installs there.
+            string defaultFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\" + Company + "\\" + PublicConstants.DistribName;
+            PublicConstants.InstallationFolder = defaultFolder;
+            Assert.True(RegistryHelper.WriteInstallInfo());
+            Assert.Equal(defaultFolder + "\\Bin64\\EvreRixCAM.exe", ReadExecuteCommand());
         }
 
         [Fact]

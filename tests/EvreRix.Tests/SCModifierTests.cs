@@ -33,6 +33,8 @@ namespace EvreRix.Tests
             PublicConstants.InstallationFolder = Path.Combine(folder, "earlier");
             AliasesHelper.INSTANCE.MakeFullPath("$(INSTALLDIR)\\x");
             PublicConstants.InstallationFolder = folder;
+            // A wildcard file pattern names its folder, whatever the extension.
+            Assert.Equal(AliasesHelper.INSTANCE.MakeFullPath("$(INSTALLDIR)\\out\\*.*"), AliasesHelper.INSTANCE.MakeFullPath("$(INSTALLDIR)\\out\\*.zip"));
 
             string oldFile = Path.Combine(folder, "old.txt");
             string oldFolder = Path.Combine(folder, "old");
