@@ -39,6 +39,6 @@ namespace SharedSources
              [In, Out] char[] lpReturnString, int nSize, string lpFilename);
 
         [DllImport("kernel32")]
-        public static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+        public static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
     }
 }

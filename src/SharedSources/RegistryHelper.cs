@@ -18,8 +18,9 @@ namespace SharedSources
             var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(PublicConstants.MainRegkey, true);
             if (key == null)
             {
-                Microsoft.Win32.Registry.LocalMachine.CreateSubKey(PublicConstants.MainRegkey);
+                Microsoft.Win32.Registry.LocalMachine.CreateSubKey(PublicConstants.MainRegkey).Close();
             }
+            key?.Close();
         }
 
         public static void CreateComponentsKey()
@@ -28,8 +29,9 @@ namespace SharedSources
             var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regStr);
             if (key == null)
             {
-                Microsoft.Win32.Registry.LocalMachine.CreateSubKey(regStr);
+                Microsoft.Win32.Registry.LocalMachine.CreateSubKey(regStr).Close();
             }
+            key?.Close();
         }
 
         public static Microsoft.Win32.RegistryKey GetComponentsKey()
@@ -117,7 +119,7 @@ namespace SharedSources
         /// </summary>
         public static string GetUninstallParam(string installFolder)
         {
-            return "\"/S\" \"/StartMenuGroup="+ PublicConstants.DistribName + "\" \"/LogFile=" + installFolder + "\\un_child.log\" \"/UnKey=Remote\" \"/CompanyName="+ PublicConstants.CompanyName + "\" \"/ProductName="+ PublicConstants.ShortName + "\" \"Version="+ PublicConstants.CamVersion + "\" \"/EXEName="+ PublicConstants.ExeName + "\" \"/DealerID="+ PublicConstants.Duid + "\" _?="+ installFolder;
+            return "\"/S\" \"/StartMenuGroup="+ PublicConstants.DistribName + "\" \"/LogFile=" + installFolder + "\\un_child.log\" \"/UnKey=Remote\" \"/CompanyName="+ PublicConstants.CompanyName + "\" \"/ProductName="+ PublicConstants.ShortName + "\" \"/Version="+ PublicConstants.CamVersion + "\" \"/EXEName="+ PublicConstants.ExeName + "\" \"/DealerID="+ PublicConstants.Duid + "\" _?="+ installFolder;
         }
 
         /// <summary>
@@ -135,6 +137,7 @@ namespace SharedSources
                     CreateRegistryMainValue();
                     CreateComponentsKey();
                 }
+                key?.Close();
                 PublicConstants.MainRegistryKey.SetValue("DealerID", PublicConstants.Duid);
                 PublicConstants.MainRegistryKey.SetValue("SelectedBuild", Builds.GetStringValueByBuild(PublicConstants.Build));
                 if (PublicConstants.Is64BitOperatingSystem && !PublicConstants.Force32Enabled)
@@ -197,6 +200,7 @@ namespace SharedSources
                 key.SetValue("timestamp", module.TimeStamp);
                 key.SetValue("uninstallParameters", GetUninstallParam(installFolder));
                 key.SetValue("technology", InstallerTechnologies.ToString(installerTechmology));
+                key.Close();
                 return true;
             }
             catch (Exception e)
@@ -226,6 +230,7 @@ namespace SharedSources
                 key.SetValue("URLInfoAbout", "http://www.cam-vendor.example");
                 key.SetValue("VersionMajor", PublicConstants.CamVersion);
                 key.SetValue("VersionMinor", "0");
+                key.Close();
                 return true;
             }
             catch (Exception e)

@@ -168,8 +168,9 @@ namespace SharedSources
 
                 return module;
             }
-            catch
+            catch (Exception e)
             {
+                Logger.Error(e);
                 return null;
             }
         }
