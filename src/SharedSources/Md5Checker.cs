@@ -13,12 +13,10 @@ namespace SharedSources
         /// </summary>
         public static string GetHash(string pathSrc)
         {
-            string FilePath = pathSrc;
-
             StringBuilder sb = new StringBuilder();
             using (MD5 md5 = MD5.Create())
             {
-                using (FileStream objStream = File.OpenRead(FilePath))
+                using (FileStream objStream = File.OpenRead(pathSrc))
                 {
                     byte[] byteData = md5.ComputeHash(objStream);
 

@@ -51,8 +51,8 @@ namespace SharedSources
         {
             try
             {
-                string md5_ = Md5Checker.GetHash(Filename).ToLower(); ;
-                SharedSources.Logger.Log("Server: " + md5_, Logger.LogMessageLevel.Info);
+                string fileMd5 = Md5Checker.GetHash(Filename).ToLower();
+                SharedSources.Logger.Log("Server: " + fileMd5, Logger.LogMessageLevel.Info);
                 SharedSources.Logger.Log("Downloaded: " + Md5.ToLower(), Logger.LogMessageLevel.Info);
 
                 string expected = Md5.Trim().ToLower();
@@ -60,7 +60,7 @@ namespace SharedSources
                 {
                     return true;
                 }
-                return string.Equals(md5_.Trim(), expected, StringComparison.OrdinalIgnoreCase);
+                return string.Equals(fileMd5.Trim(), expected, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
             {

@@ -546,7 +546,6 @@ namespace EvreRix.Helpers.Modules
                     var moduleName = module.Replace("_Mirror", "").Replace("_mirror", "");
                     if (remoteModules.Exists(m => m.Name.Replace("_Mirror", "").Replace("_mirror", "").Equals(moduleName, StringComparison.OrdinalIgnoreCase)))
                         continue;
-                    var remoteModule = module;
                     string redirectedLink = null;
 
                     var offlineFn = saveManifestsFolder + module + "/" + module + ".ini";
@@ -605,7 +604,7 @@ namespace EvreRix.Helpers.Modules
                         {
                             // Runs even if the download failed. A stale file from an earlier run
                             // in the same folder may then be parsed.
-                            var remModule = RemoteModule.FromManifestFile(remoteModule, offlineFn);
+                            var remModule = RemoteModule.FromManifestFile(module, offlineFn);
                             if (remModule != null)
                                 remoteModules.Add(remModule);
                             else

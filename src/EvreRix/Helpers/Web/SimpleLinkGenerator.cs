@@ -22,14 +22,12 @@ namespace EvreRix.Helpers.Web
         {
             try
             {
-                string API_KEY_GET_SIMPLE_LINK = PublicConstants.API_KEY_GET_SIMPLE_LINK;
-
                 var commandDataObject = new
                 {
                     ExecuteCommand = "GetSimpleLink",
                     data = new
                     {
-                        api_key = API_KEY_GET_SIMPLE_LINK,
+                        api_key = PublicConstants.API_KEY_GET_SIMPLE_LINK,
                         container = container,
                         path = path
                     }
