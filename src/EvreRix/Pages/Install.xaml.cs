@@ -107,8 +107,6 @@ namespace EvreRix.Pages
 
             var isDownloading = false;
 
-            var num = -1;
-
             long allBytesToDownload = 0;
             long curBytesDownloaded = 0;
             long lastBytesReceived = 0;
@@ -165,9 +163,7 @@ namespace EvreRix.Pages
 
                 allBytesToDownload = RemoteModulesManager.GetTotalBytesToDownload(App.RemoteModules);
 
-                var message = "Install new modules: ";
-                int i = App.RemoteModules.Count;
-                Logger.Log(message + i, Logger.LogMessageLevel.Info);
+                Logger.Log("Install new modules: " + App.RemoteModules.Count, Logger.LogMessageLevel.Info);
 
                 PrepareForInstall(App.OfflineInstall);
 
@@ -236,8 +232,6 @@ namespace EvreRix.Pages
                         lock (ModulesToInstall) ModulesToInstall.Clear();
                         break;
                     }
-                    num++;
-
                     var wcl = new WebClient();
 
                     wcl.DownloadProgressChanged += (s, e) =>
@@ -587,7 +581,7 @@ namespace EvreRix.Pages
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    installingPBar.Maximum = (1.0 * App.RequiredSize) / 1000.0;
+                    installingPBar.Maximum = App.RequiredSize / 1000.0;
                 }));
             }
 
@@ -641,8 +635,8 @@ namespace EvreRix.Pages
                                 Logger.Log("Execute " + psi.FileName, Logger.LogMessageLevel.Info);
                                 Logger.Log("Args " + psi.Arguments, Logger.LogMessageLevel.Info);
                                 installProcess.Start();
-                                currentMaxInstallProgress += ((1.0 * rModule.Size) / 1000.0);
-                                var prc = ((1.0 * rModule.Size) / 60000.0);
+                                currentMaxInstallProgress += rModule.Size / 1000.0;
+                                var prc = rModule.Size / 60000.0;
                                 var totalSpendedTime = 0;
                                 while (!finished)
                                 {
@@ -687,7 +681,7 @@ namespace EvreRix.Pages
                                 currentInstallProgress = currentMaxInstallProgress;
                                 ChangeInstallProgress(currentMaxInstallProgress);
 
-                                App.TaskBarInfo.ChangeInstallProgress(1.0 * CurInstalledModules * 100.0 /
+                                App.TaskBarInfo.ChangeInstallProgress(CurInstalledModules * 100.0 /
                                                                       TotalModulesCountToInstall);
 
                                 lock (ModulesToInstall) ModulesToInstall.Remove(rModule);

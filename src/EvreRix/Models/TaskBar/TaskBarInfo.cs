@@ -73,7 +73,7 @@ namespace EvreRix.Models.TaskBar
             installProgress = value > 100 ? 100 : value ;
             // The total is the two halves averaged: download 100 and install 50 give 150 / 200 =
             // 0.75.
-            ChangeTotalProgress(1.0 * (downloadProgress + installProgress) / 200);
+            ChangeTotalProgress((downloadProgress + installProgress) / 200);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace EvreRix.Models.TaskBar
             downloadProgress = value > 100 ? 100 : value;
             // In creation mode only one package is downloaded, so the download alone fills the
             // bar: 60 gives 60 / 100 = 0.6.
-            ChangeTotalProgress(1.0 * (downloadProgress + installProgress) / /*установочный пакет*/(App.CreationModeEnabled ? 100 : 200 /* т.к. качается 2 пакета - установки и программы*/ ));
+            ChangeTotalProgress((downloadProgress + installProgress) / /*установочный пакет*/(App.CreationModeEnabled ? 100 : 200 /* т.к. качается 2 пакета - установки и программы*/ ));
         }
 
         /// <summary>
