@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Runtime.InteropServices;
-using SharedSources;
 
 namespace SharedSources
 {

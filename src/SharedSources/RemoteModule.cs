@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SharedSources;
 
 namespace SharedSources
 {
@@ -28,11 +27,11 @@ namespace SharedSources
             {
                 if (Filename!=null&&Filename.ToLower().EndsWith(".msi"))
                 {
-                    return SharedSources.InstallerTechnologies.InstallerTechnology.MSI;
+                    return InstallerTechnologies.InstallerTechnology.MSI;
                 }
                 else
                 {
-                    return SharedSources.InstallerTechnologies.InstallerTechnology.NSIS;
+                    return InstallerTechnologies.InstallerTechnology.NSIS;
                 }
             }
         }
@@ -52,8 +51,8 @@ namespace SharedSources
             try
             {
                 string fileMd5 = Md5Checker.GetHash(Filename).ToLower();
-                SharedSources.Logger.Log("Server: " + fileMd5, Logger.LogMessageLevel.Info);
-                SharedSources.Logger.Log("Downloaded: " + Md5.ToLower(), Logger.LogMessageLevel.Info);
+                Logger.Log("Server: " + fileMd5, Logger.LogMessageLevel.Info);
+                Logger.Log("Downloaded: " + Md5.ToLower(), Logger.LogMessageLevel.Info);
 
                 string expected = Md5.Trim().ToLower();
                 if (expected.Length == 0 || expected == "0")
@@ -71,7 +70,7 @@ namespace SharedSources
         public static RemoteModule FromManifestFile(string moduleName, string manifestFn)
         {
 
-            SharedSources.Logger.Log("Loading module from " + manifestFn, Logger.LogMessageLevel.Info);
+            Logger.Log("Loading module from " + manifestFn, Logger.LogMessageLevel.Info);
             INIFile Ini = new INIFile(manifestFn);
 
 

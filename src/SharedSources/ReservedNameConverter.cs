@@ -45,7 +45,7 @@ namespace SharedSources
                 }
                 catch (Exception e)
                 {
-                    SharedSources.Logger.Error(e);
+                    Logger.Error(e);
                 }
 
             return s;
