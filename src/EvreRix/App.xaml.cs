@@ -343,7 +343,7 @@ namespace EvreRix
                     string result = "";
                     try
                     {
-                        string[] filePaths = Directory.GetFiles(modulesPath + "\\" + duid, "*." + PublicConstants.MAIN_MANIFEST_EXTENCION);
+                        string[] filePaths = Directory.GetFiles(modulesPath + "\\" + duid, "*." + PublicConstants.MAIN_MANIFEST_EXTENSION);
                         if (filePaths.Length > 0) result = filePaths[0];
                     }
                     catch (Exception e)
@@ -474,8 +474,8 @@ namespace EvreRix
                     {
                         trimedArg = trimedArg.Trim();
                         Logger.Log("File exists: " + trimedArg, Logger.LogMessageLevel.Info);
-                        Logger.Log("Check is " + PublicConstants.MAIN_MANIFEST_EXTENCION.ToLower() + " file", Logger.LogMessageLevel.Info);
-                        if (Path.GetExtension(trimedArg).ToLower().Equals("." + PublicConstants.MAIN_MANIFEST_EXTENCION.ToLower()))
+                        Logger.Log("Check is " + PublicConstants.MAIN_MANIFEST_EXTENSION.ToLower() + " file", Logger.LogMessageLevel.Info);
+                        if (Path.GetExtension(trimedArg).ToLower().Equals("." + PublicConstants.MAIN_MANIFEST_EXTENSION.ToLower()))
                         {
                             CustomManifestFile = trimedArg;
                             Logger.Log("Found custom manifest: " + sArgs, Logger.LogMessageLevel.Info);

@@ -36,7 +36,7 @@ namespace SharedSources
 
         public static string ConvertReservedName(string s)
         {
-            return ReservedNameConverter.ConvertReservedName(s, PublicConstants.DistribName, ReservedNameConverter.DistNamePatters);        
+            return ReservedNameConverter.ConvertReservedName(s, PublicConstants.DistribName, ReservedNameConverter.DistNamePatterns);        
         }
     }
 }

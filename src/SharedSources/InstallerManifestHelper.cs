@@ -73,9 +73,9 @@ namespace SharedSources
         }
 
         /// <summary>
-        /// A missing or empty value yields defautValue. Every lookup and its result are logged.
+        /// A missing or empty value yields defaultValue. Every lookup and its result are logged.
         /// </summary>
-        public static string LoadParamFromManifest(string section, string param, string defautValue)
+        public static string LoadParamFromManifest(string section, string param, string defaultValue)
         {
             string res = "";
             try
@@ -87,13 +87,13 @@ namespace SharedSources
                 }
                 if (res == null || res.Length == 0)
                 {
-                    res = defautValue;
+                    res = defaultValue;
                 }
             }
             catch (Exception e)
             {
                 Logger.Error(e);
-                res = defautValue;
+                res = defaultValue;
             }
             Logger.Log(param + "=" + res, Logger.LogMessageLevel.Info);
             return res;

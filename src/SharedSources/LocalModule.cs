@@ -6,7 +6,7 @@ namespace SharedSources
     public class LocalModule
     {
         public string Name { get; set; } = "";
-        public string FilenarmeUninst { get; set; } = "";
+        public string FilenameUninst { get; set; } = "";
         public string CmdLnInst { get; set; } = "";
         public string CmdLnUninst { get; set; } = "";
         public string Timestamp { get; set; } = "";
@@ -31,7 +31,7 @@ namespace SharedSources
                 CmdLnInst = Convert.ToString(rk.GetValue("CmdLine"));
                 CmdLnUninst = Convert.ToString(rk.GetValue("uninstallParameters"));
                 // The uninstaller file name is read from the value named "Remote".
-                FilenarmeUninst = Convert.ToString(rk.GetValue("Remote"));
+                FilenameUninst = Convert.ToString(rk.GetValue("Remote"));
                 Timestamp = Convert.ToString(rk.GetValue("timestamp"));
                 Version = Convert.ToString(rk.GetValue("version"));
                 ProductCode = Convert.ToString(rk.GetValue("ProductCode"));
@@ -63,7 +63,7 @@ namespace SharedSources
         public override string ToString()
         {
             // ProductCode and InstallerTechnology are not included.
-            return "name=" + Name + "; filenameUninst=" + FilenarmeUninst + "; cmdLnInst=" + CmdLnInst + "; CmdLnUninst=" + CmdLnUninst + "; TimeStamp=" + Timestamp + "; version=" + Version + "; registryKey=" + RegistryKey;
+            return "name=" + Name + "; filenameUninst=" + FilenameUninst + "; cmdLnInst=" + CmdLnInst + "; CmdLnUninst=" + CmdLnUninst + "; TimeStamp=" + Timestamp + "; version=" + Version + "; registryKey=" + RegistryKey;
         }
     }
 }

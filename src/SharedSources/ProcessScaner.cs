@@ -75,16 +75,16 @@ namespace SharedSources
             }
             string camDir = Path.GetDirectoryName(camExeFn);
             string camExeWoExt = Path.GetFileNameWithoutExtension(camExeFn).ToLower();
-            bool runnning = false;
+            bool running = false;
             foreach (var p in Process.GetProcessesByName(camExeWoExt))
             {
                 if (p.MainModule.FileName.StartsWith(camDir,StringComparison.InvariantCultureIgnoreCase))
                 {
-                    runnning = true;
+                    running = true;
                     break;
                 }
             }
-            return runnning;
+            return running;
         }
     }
 

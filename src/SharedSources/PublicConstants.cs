@@ -184,18 +184,18 @@ namespace SharedSources
             }
         }
 
-        private static string ChangedInstalFolder { get; set; } = "";
+        private static string ChangedInstallFolder { get; set; } = "";
 
         public static string InstallationFolder
         {
             get
             {
-                if (ChangedInstalFolder.Equals(""))
+                if (ChangedInstallFolder.Equals(""))
                 {
                     return BasicInstallFolder;
                 }
 
-                return ChangedInstalFolder;
+                return ChangedInstallFolder;
             }
             // Assigning the default folder clears an earlier custom one, so the default then
             // follows the 32/64-bit choice.
@@ -203,11 +203,11 @@ namespace SharedSources
             {
                 if (!value.Equals(BasicInstallFolder))
                 {
-                    ChangedInstalFolder = value;
+                    ChangedInstallFolder = value;
                 }
                 else
                 {
-                    ChangedInstalFolder = "";
+                    ChangedInstallFolder = "";
                 }
             }
         }
@@ -265,12 +265,12 @@ namespace SharedSources
             return dt.AddSeconds(secondsSince1970);
         }
 
-        public static readonly string MAIN_MANIFEST_EXTENCION = "install";
+        public static readonly string MAIN_MANIFEST_EXTENSION = "install";
         public static string MainManifestsName
         {
             get
             {
-                return "manifest." + MAIN_MANIFEST_EXTENCION;
+                return "manifest." + MAIN_MANIFEST_EXTENSION;
             }
         }
 
@@ -333,18 +333,18 @@ namespace SharedSources
             /// </summary>
             public static int ExtractRevision(string versionStr)
             {
-                string prepearedString = versionStr;
+                string preparedString = versionStr;
 
                 try
                 {
-                    prepearedString = prepearedString.Substring(prepearedString.LastIndexOf(".") + 1);
+                    preparedString = preparedString.Substring(preparedString.LastIndexOf(".") + 1);
                 }
                 catch (Exception)
                 {
                 }
 
                 int result;
-                if (!int.TryParse(prepearedString, out result)) result = -1;
+                if (!int.TryParse(preparedString, out result)) result = -1;
 
                 return result;
             }

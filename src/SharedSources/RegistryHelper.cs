@@ -70,9 +70,9 @@ namespace SharedSources
         /// <summary>
         /// Builds silent install arguments for the given technology. Any other technology gives "".
         /// </summary>
-        public static string GetCommandLine(string installFolder, InstallerTechnologies.InstallerTechnology InstallerTechmology, string DUID, bool IsSystemComponent = false, string LogFn = null)
+        public static string GetCommandLine(string installFolder, InstallerTechnologies.InstallerTechnology installerTechnology, string DUID, bool IsSystemComponent = false, string LogFn = null)
         {
-            if (InstallerTechmology == InstallerTechnologies.InstallerTechnology.NSIS)
+            if (installerTechnology == InstallerTechnologies.InstallerTechnology.NSIS)
             {
                 // /lang is the system default LCID in decimal, e.g. 1033. /D= comes last and is
                 // not quoted.
@@ -85,7 +85,7 @@ namespace SharedSources
                 }
                 return cmdLn;
             }
-            else if (InstallerTechmology == InstallerTechnologies.InstallerTechnology.MSI)
+            else if (installerTechnology == InstallerTechnologies.InstallerTechnology.MSI)
             {
                 string logStr = "";
                 if (LogFn != null)
@@ -184,7 +184,7 @@ namespace SharedSources
         /// Writes the component record that the LocalModule constructor reads back: CmdLine,
         /// version, timestamp, uninstallParameters and technology.
         /// </summary>
-        public static bool WriteComponentInfo(RemoteModule module, string installFolder, InstallerTechnologies.InstallerTechnology installerTechmology, bool IsSystemComponent = false)
+        public static bool WriteComponentInfo(RemoteModule module, string installFolder, InstallerTechnologies.InstallerTechnology installerTechnology, bool IsSystemComponent = false)
         {
             try
             {
@@ -195,11 +195,11 @@ namespace SharedSources
                 }
                 var key = GetComponentKeyByModule(module);
                 key.SetValue("", "1");
-                key.SetValue("CmdLine", GetCommandLine(installFolder, installerTechmology, PublicConstants.Duid, IsSystemComponent,null));
+                key.SetValue("CmdLine", GetCommandLine(installFolder, installerTechnology, PublicConstants.Duid, IsSystemComponent,null));
                 key.SetValue("version", module.Version);
                 key.SetValue("timestamp", module.TimeStamp);
                 key.SetValue("uninstallParameters", GetUninstallParam(installFolder));
-                key.SetValue("technology", InstallerTechnologies.ToString(installerTechmology));
+                key.SetValue("technology", InstallerTechnologies.ToString(installerTechnology));
                 key.Close();
                 return true;
             }

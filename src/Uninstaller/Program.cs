@@ -100,13 +100,13 @@ namespace Uninstaller
             {
                 psi = new ProcessStartInfo { FileName = "msiexec.exe", Arguments = "/x " + module.ProductCode + " /quiet", UseShellExecute = true };
             }
-            else if (File.Exists(module.FilenarmeUninst))
+            else if (File.Exists(module.FilenameUninst))
             {
-                psi = new ProcessStartInfo { FileName = module.FilenarmeUninst, Arguments = module.CmdLnUninst, UseShellExecute = false, CreateNoWindow = true };
+                psi = new ProcessStartInfo { FileName = module.FilenameUninst, Arguments = module.CmdLnUninst, UseShellExecute = false, CreateNoWindow = true };
             }
             else
             {
-                Logger.Log("Uninstaller of " + module.Name + " not found: " + module.FilenarmeUninst, Logger.LogMessageLevel.Info);
+                Logger.Log("Uninstaller of " + module.Name + " not found: " + module.FilenameUninst, Logger.LogMessageLevel.Info);
                 return;
             }
 
@@ -139,7 +139,7 @@ namespace Uninstaller
 
         private static string ConvertReservedName(string s)
         {
-            return ReservedNameConverter.ConvertReservedName(s, PublicConstants.DistribName, ReservedNameConverter.DistNamePatters);
+            return ReservedNameConverter.ConvertReservedName(s, PublicConstants.DistribName, ReservedNameConverter.DistNamePatterns);
         }
     }
 }

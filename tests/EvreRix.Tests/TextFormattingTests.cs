@@ -14,7 +14,7 @@ namespace EvreRix.Tests
         [Fact]
         public void ReservedNameIsSpacedFromTheTextAroundIt()
         {
-            string[] names = ReservedNameConverter.DistNamePatters;
+            string[] names = ReservedNameConverter.DistNamePatterns;
 
             Assert.Equal("Cam Setup", ReservedNameConverter.ConvertReservedName("%sSetup", "Cam", names));
             Assert.Equal("Cam Setup", ReservedNameConverter.ConvertReservedName("%s Setup", "Cam", names));
@@ -22,7 +22,7 @@ namespace EvreRix.Tests
             Assert.Equal("Run Cam now", ReservedNameConverter.ConvertReservedName("Run % S now", "Cam", names));
             Assert.Equal("Run Cam", ReservedNameConverter.ConvertReservedName("Run%s", "Cam", names));
             Assert.Equal("Run Cam", ReservedNameConverter.ConvertReservedName("Run ％s", "Cam", names));
-            Assert.Equal("Version 16", ReservedNameConverter.ConvertReservedName("Version%N", "16", ReservedNameConverter.NumPatters));
+            Assert.Equal("Version 16", ReservedNameConverter.ConvertReservedName("Version%N", "16", ReservedNameConverter.NumPatterns));
             Assert.Equal("No name", ReservedNameConverter.ConvertReservedName("No name", "Cam", names));
             Assert.Equal("", ReservedNameConverter.ConvertReservedName(null, "Cam", names));
         }

@@ -47,7 +47,7 @@ namespace Uninstaller.Tests
             Assert.Equal(InstallerTechnologies.InstallerTechnology.NSIS, kernel.InstallerTechnology);
             var help = modules.Single(m => m.Name == "help");
             Assert.Equal(InstallerTechnologies.InstallerTechnology.MSI, help.InstallerTechnology);
-            Assert.Equal("", help.FilenarmeUninst);
+            Assert.Equal("", help.FilenameUninst);
         }
 
         [Fact]

@@ -1398,7 +1398,7 @@ namespace EvreRix.Pages
         public static String ConvertNumberPercentReservedName(String s, String num)
         {
             if (s == null) return "";
-            return ReservedNameConverter.ConvertReservedName(s, num, ReservedNameConverter.NumPatters);
+            return ReservedNameConverter.ConvertReservedName(s, num, ReservedNameConverter.NumPatterns);
         }
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
