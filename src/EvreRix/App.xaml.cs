@@ -421,14 +421,14 @@ namespace EvreRix
 
         private static void KillOtherCopies()
         {
-            Process currentProces = Process.GetCurrentProcess();
+            Process currentProcess = Process.GetCurrentProcess();
 
-            Logger.Log("Kill other copies of " + currentProces.ProcessName, Logger.LogMessageLevel.Info);
+            Logger.Log("Kill other copies of " + currentProcess.ProcessName, Logger.LogMessageLevel.Info);
             // This matches by process name, skipping itself. It waits 3 s after each kill before
             // moving on.
-            foreach (var process in Process.GetProcessesByName(currentProces.ProcessName))
+            foreach (var process in Process.GetProcessesByName(currentProcess.ProcessName))
             {
-                if (process.Id != currentProces.Id)
+                if (process.Id != currentProcess.Id)
                 {
                     Logger.Log("Killed " + process.Id, Logger.LogMessageLevel.Info);
                     process.Kill();
@@ -441,7 +441,7 @@ namespace EvreRix
             Logger.Log("Kill other copies of " + PublicConstants.Updated_ExeName, Logger.LogMessageLevel.Info);
             foreach (var process in Process.GetProcessesByName(PublicConstants.Updated_ExeName))
             {
-                if (process.Id != currentProces.Id)
+                if (process.Id != currentProcess.Id)
                 {
                     Logger.Log("Killed " + process.Id, Logger.LogMessageLevel.Info);
                     process.Kill();

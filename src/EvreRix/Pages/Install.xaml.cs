@@ -49,7 +49,7 @@ namespace EvreRix.Pages
         {
             sliderSelector.ItemsSource = customSlider.Slides;
             customSlider.CurrentSlide = 0;
-            customSlider.SetTimerEventHander(TimerImageChange_Tick);
+            customSlider.SetTimerEventHandler(TimerImageChange_Tick);
             customSlider.StartTimer();
             PlaySlideShow();
             App.MainAppWindow.SetButtonCancelVisible();
@@ -725,7 +725,7 @@ namespace EvreRix.Pages
                                             Logger.Log("Running Modifier Error", Logger.LogMessageLevel.Info);
                                         }
 
-                                        CopyPreinstallFilesFromFromInstallDir();
+                                        CopyPreinstallFilesFromInstallDir();
                                         CreateUninstaller();
                                         SaveEULA();
                                         Logger.Log(PublicConstants.DistribName + " successfully installed",
@@ -883,7 +883,7 @@ namespace EvreRix.Pages
             return filesCopied;
         }
 
-        public void CopyPreinstallFilesFromFromInstallDir()
+        public void CopyPreinstallFilesFromInstallDir()
         {
             try
             {

@@ -55,7 +55,7 @@ namespace EvreRix.Pages
                 TbSelectInstallFolder.Text = Localizer.Properties.Strings.TbSelectInstallFolder;
                 // The warning shows when free space is not strictly greater than the required
                 // size, or when the space check throws.
-                SetWarningRequireSizeVisibiliy(!CheckFreeSpace());
+                SetWarningRequireSizeVisibility(!CheckFreeSpace());
                 ResizeLocalizedElements();
 
                 // Checking the box fires SelectReleaseCand_Checked, which sets InstallRCModules
@@ -122,7 +122,7 @@ namespace EvreRix.Pages
                             installFolder.Text = folderBrowser.SelectedPath;
                             PublicConstants.InstallationFolder = installFolder.Text;
 
-                            SetWarningRequireSizeVisibiliy(!CheckFreeSpace());
+                            SetWarningRequireSizeVisibility(!CheckFreeSpace());
                             // Clears an error such as the low-disk-space message shown when quick
                             // install sends the user back here.
                             App.MainAppWindow.HideErrorInForm();
@@ -268,7 +268,7 @@ namespace EvreRix.Pages
             {
                 RecalculateRequiredSize();
                 // Recalculates first so the free-space check compares against the new size.
-                SetWarningRequireSizeVisibiliy(!CheckFreeSpace());
+                SetWarningRequireSizeVisibility(!CheckFreeSpace());
                 requiredSize.Text = FilesDirectoryHelper.GetSizeString(App.RequiredSize);
             }
             catch (Exception)
@@ -291,7 +291,7 @@ namespace EvreRix.Pages
         /// <summary>
         /// Set warning is visible
         /// </summary>
-        public void SetWarningRequireSizeVisibiliy(bool flag)
+        public void SetWarningRequireSizeVisibility(bool flag)
         {
             try
             {

@@ -133,7 +133,7 @@ namespace EvreRix.Models.Slider
         /// Устанавливает обработчик события таймера
         /// </summary>
         /// <param name="handler"></param>
-        public void SetTimerEventHander(EventHandler handler)
+        public void SetTimerEventHandler(EventHandler handler)
         {
             // Handlers are added and never removed, so calling this twice runs both handlers on
             // each tick.
