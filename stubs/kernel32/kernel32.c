@@ -324,8 +324,8 @@ int GetPrivateProfileStringW(const uint16_t *app, const uint16_t *key, const uin
     return (int)len;
 }
 
-int64_t WritePrivateProfileString(const char *section, const char *key, const char *value,
-                                  const char *file)
+int WritePrivateProfileString(const char *section, const char *key, const char *value,
+                              const char *file)
 {
     struct buf text = { 0 }, out = { 0 };
     const char *start, *p, *end, *next, *e, *eol = "\n", *ins = NULL, *repl = NULL, *repl_end = NULL;
